@@ -6,11 +6,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Controls;
 using System.Windows.Navigation;
-using SIPSorcery.Sys;
-using SIPSorcery.SIP.App;
-using callaTor.Lib;
 using System.Diagnostics;
-using SIPSorcery.SIP;
 
 namespace callaTor
 {
@@ -26,6 +22,24 @@ namespace callaTor
 		public LoginWindow()
 		{
 			InitializeComponent();
+		}
+
+		private void Window_Loaded(object sender, RoutedEventArgs e)
+		{
+			// The panel is collapsed, and a collapsed element measures as 0, so it is measured
+			// once while visible. DesiredSize includes its margin.
+			ErrorMessagePanel.Visibility = Visibility.Visible;
+			ErrorMessagePanel.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+			ErrorMessagePanelHeight = ErrorMessagePanel.DesiredSize.Height;
+			ErrorMessagePanel.Visibility = Visibility.Collapsed;
+
+			var SipAccess = App.Current.LSettings.SipAccess;
+			if (SipAccess.RememberMe)
+			{
+				textBoxUser.Text = SipAccess.User;
+				passwordBox.Password = SipAccess.Pass;
+				checkBoxRememberMe.IsChecked = true;
+			}
 		}
 
 		private void buttonSignIn_Click(object sender, RoutedEventArgs e)

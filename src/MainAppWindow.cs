@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
-using Microsoft.Windows.Shell;
 using SIPVoipSDK;
 
 namespace callaTor
@@ -302,6 +301,39 @@ namespace callaTor
         {
             this.Dispatcher.BeginInvoke(new Action<bool>(OnConfigurePhone), bAddRegistration);
         }
+        /// <summary>
+        /// Loads the stored phone configuration, when there is one, and initializes the SDK. Its
+        /// result arrives in AbtoPhone_OnInitialized.
+        /// </summary>
+        protected void OnConfigurePhone(bool bAddRegistration)
+        {
+            CConfig cfg = m_AbtoPhone.Config;
+            string cfgFile = App.Current.LSettings.phoneCfgFile();
+            if (System.IO.File.Exists(cfgFile))
+                cfg.Load(cfgFile);
+
+            m_MP3RecordingEnabled = !(cfg.MP3RecordingEnabled == 0);
+            m_AutoAnswerEnabled = !(cfg.AutoAnswerEnabled == 0);
+
+            if (bAddRegistration)
+            {
+                LocalSettings sett = App.Current.LSettings;
+                cfg.RegDomain = sett.SipAccess.Domain;
+                cfg.RegUser = sett.SipAccess.User;
+                cfg.RegPass = sett.SipAccess.Pass;
+                cfg.RegExpire = 300;
+            }
+
+            try
+            {
+                m_AbtoPhone.Initialize();
+            }
+            catch (Exception)
+            {
+                m_bSDKInitalizationError = true;
+            }
+        }
+
         public void PostRegisterPhoneEvent()
         {
             this.Dispatcher.BeginInvoke(new Action(OnRegisterPhone));
