@@ -75,6 +75,39 @@ namespace callaTor
         public MainAppWindow()
         {
             InitializeComponent();
+
+            for (int ln = 1; ln <= LineCount; ln++)
+                m_linesList.Add(new LineInfo(ln));
+            getLineButton(m_curLineId).IsLineCurrent = true;
+
+            LocalSettings.AppWndStateData wndState = App.Current.LSettings.AppWndState;
+            if (wndState.IsActual())
+            {
+                Top = wndState.Top;
+                Left = wndState.Left;
+                Height = wndState.Height;
+                Width = wndState.Width;
+                if (wndState.Maximized)
+                    WindowState = WindowState.Maximized;
+            }
+
+            m_AbtoPhone.OnInitialized += AbtoPhone_OnInitialized;
+            m_AbtoPhone.OnLineSwiched += AbtoPhone_OnLineSwiched;
+            m_AbtoPhone.OnIncomingCall += AbtoPhone_OnIncomingCall;
+            m_AbtoPhone.OnEstablishedCall += AbtoPhone_OnEstablishedCall;
+            m_AbtoPhone.OnClearedCall += AbtoPhone_OnClearedCall;
+            m_AbtoPhone.OnToneReceived += AbtoPhone_OnToneReceived;
+            m_AbtoPhone.OnRegistered += AbtoPhone_OnRegistered;
+            m_AbtoPhone.OnPlayFinished += AbtoPhone_OnPlayFinished;
+            m_AbtoPhone.OnEstablishedConnection += AbtoPhone_OnEstablishedConnection;
+            m_AbtoPhone.OnClearedConnection += AbtoPhone_OnClearedConnection;
+            m_AbtoPhone.OnTextMessageReceived += AbtoPhone_OnTextMessageReceived;
+            m_AbtoPhone.OnTextMessageSentStatus += AbtoPhone_OnTextMessageSentStatus;
+            m_AbtoPhone.OnPhoneNotify += AbtoPhone_OnPhoneNotify;
+            m_AbtoPhone.OnRemoteAlerting += AbtoPhone_OnRemoteAlerting;
+
+            // Configured and initialized while the sign-in window is open.
+            PostConfigurePhoneEvent(false);
         }
 
         #region designer code
@@ -746,6 +779,7 @@ namespace callaTor
             if (li.m_incomingCallWnd != null)   // When incoming call but caller not answer and ends. We should close incoming call notif window
             {
                 li.m_incomingCallWnd.Close();
+                li.m_incomingCallWnd = null;
             }
 
             displayNotifyMsg(Msg + ". Status: " + getErrCode(status), li, false);
@@ -1066,10 +1100,21 @@ namespace callaTor
 		}
 
 		/// <summary>
-		/// Closing the window ends the whole application.
+		/// Closing the window ends the whole application. Shutdown closes every window before
+		/// App_Exit saves the settings, so the window's place is stored here whichever way the
+		/// program ends. A window never shown has empty bounds and stores nothing.
 		/// </summary>
 		private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
+			if (!RestoreBounds.IsEmpty)
+			{
+				LocalSettings.AppWndStateData wndState = App.Current.LSettings.AppWndState;
+				wndState.Top = RestoreBounds.Top;
+				wndState.Left = RestoreBounds.Left;
+				wndState.Height = RestoreBounds.Height;
+				wndState.Width = RestoreBounds.Width;
+				wndState.Maximized = WindowState == WindowState.Maximized;
+			}
 			App.Current.Shutdown();
 		}
 
