@@ -17,7 +17,7 @@ namespace callaTor
         public class SipAccessData : IBaseSettingData
         {
             public string Name { get { return "sipAccessData"; } }
-            public string Domain = String.Empty;
+            public string Domain = m_defaultSipDomain;
             public string User = String.Empty;
             public string Pass = String.Empty;
             public bool RememberMe;
@@ -37,15 +37,15 @@ namespace callaTor
             }
 
             /// <summary>
-            /// Writes only into attributes that already exist on the node; a node lacking one
-            /// throws.
+            /// Writes every attribute that Load reads, adding those the node lacks.
             /// </summary>
             public void Save(XmlNode n)
             {
-                n.Attributes["Domain"].InnerText = Domain;
-                n.Attributes["User"].InnerText = User;
-                n.Attributes["Pass"].InnerText = Pass;
-                n.Attributes["RememberMe"].InnerText = Convert.ToString(RememberMe);
+                XmlElement e = (XmlElement)n;
+                e.SetAttribute("Domain", Domain);
+                e.SetAttribute("User", User);
+                e.SetAttribute("Pass", Pass);
+                e.SetAttribute("RememberMe", Convert.ToString(RememberMe));
             }
 
             public string BuildUri()
@@ -76,11 +76,13 @@ namespace callaTor
             public void Save(XmlNode n)
             {
                 // Values are cast to int before writing, so 120.7 is stored and reloaded as 120.
-                n.Attributes["Top"].InnerText = Convert.ToString((int)Top);
-                n.Attributes["Left"].InnerText = Convert.ToString((int)Left);
-                n.Attributes["Height"].InnerText = Convert.ToString((int)Height);
-                n.Attributes["Width"].InnerText = Convert.ToString((int)Width);
-                n.Attributes["Maximized"].InnerText = Convert.ToString(Maximized);
+                // Attributes the node lacks are added.
+                XmlElement e = (XmlElement)n;
+                e.SetAttribute("Top", Convert.ToString((int)Top));
+                e.SetAttribute("Left", Convert.ToString((int)Left));
+                e.SetAttribute("Height", Convert.ToString((int)Height));
+                e.SetAttribute("Width", Convert.ToString((int)Width));
+                e.SetAttribute("Maximized", Convert.ToString(Maximized));
             }
 
             /// <summary>
@@ -179,12 +181,11 @@ namespace callaTor
                 xmlDoc.Load(settingsXmlFile());
                 XmlElement oRoot = xmlDoc.DocumentElement;
 
-                // Save all settings categories
-                foreach (System.Xml.XmlNode settingNode in oRoot.ChildNodes)
+                // Save all settings categories, adding the section of any the file lacks
+                foreach (IBaseSettingData i in m_listAllSettings)
                 {
-                    IBaseSettingData i = m_listAllSettings.Find(p => p.Name == settingNode.Name);
-                    if (i != null)
-                        i.Save(settingNode);
+                    XmlNode settingNode = oRoot[i.Name] ?? oRoot.AppendChild(xmlDoc.CreateElement(i.Name));
+                    i.Save(settingNode);
                 }
 
                 // Write XML
@@ -223,7 +224,7 @@ namespace callaTor
         static readonly string m_defaultSipDomain = "192.168.0.150";
 
         /// <summary>
-        /// Writes only an empty &lt;Settings&gt; root element.
+        /// Writes only an empty &lt;Settings&gt; root element; Save adds the sections.
         /// </summary>
         private void createNewXml()
         {

@@ -22,6 +22,32 @@ namespace callaTor
 		public LoginWindow()
 		{
 			InitializeComponent();
+
+			App.Current.MainWindow.OnInitializationFinished += MainAppWindow_OnInitializationFinished;
+			App.Current.MainWindow.AbtoPhone.OnRegistered += AbtoPhone_OnRegistered;
+		}
+
+		// Later ApplyConfig calls raise OnRegistered again, and a closed dialog must not be touched.
+		private void Window_Closed(object sender, EventArgs e)
+		{
+			App.Current.MainWindow.OnInitializationFinished -= MainAppWindow_OnInitializationFinished;
+			App.Current.MainWindow.AbtoPhone.OnRegistered -= AbtoPhone_OnRegistered;
+		}
+
+		// The answer to PostRegisterPhoneEvent
+		void AbtoPhone_OnRegistered(string Msg)
+		{
+			if (Msg.Contains("Registration success"))
+			{
+				App.Current.MainWindow.PostAuthentificationSuccessEvent();
+			}
+			else if (Msg.Contains("Registration failure"))
+			{
+				// Let the user try again
+				this.ShowAnimation(false);
+				ErrorMessageTextBlock.Text = Msg;
+				this.ShowErrorPanel(true);
+			}
 		}
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
