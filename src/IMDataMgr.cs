@@ -105,8 +105,9 @@ namespace callaTor
                 XmlElement files = doc.DocumentElement;
                 foreach (XmlNode n in files.ChildNodes)
                 {
-                    // Only "hist" children are read, and entries whose Load fails are skipped.
-                    if (n.Name == "hist")
+                    // Only "msg" children, as IMItem.Write stores them, are read, and entries
+                    // whose Load fails are skipped.
+                    if (n.Name == "msg")
                     {
                         IMItem imi = new IMItem();
                         if (imi.Load(n))
