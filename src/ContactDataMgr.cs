@@ -14,7 +14,7 @@ namespace callaTor
 	public class ContactDataMgr
 	{
 		/// <summary>
-		/// Set by every successful add or rename. Save does nothing while it is false.
+		/// Set by every successful add, rename or removal. Save does nothing while it is false.
 		/// </summary>
 		protected bool m_bModified = false;
 
@@ -136,6 +136,7 @@ namespace callaTor
 			if (idx < 0 || idx >= m_contList.Count)
 				return;
 			m_contList.RemoveAt(idx);
+			m_bModified = true;
 			App.Current.HistData.RemapContactNames();
 			App.Current.IMData.RemapContactNames();
 		}
