@@ -191,10 +191,14 @@ namespace SIPVoipSDK
                 HangUp(connectionId);
         }
 
+        // The other line, left with no connection, is reported cleared as HangUp does.
         public void JoinToCurrentCall(int lineId)
         {
-            foreach (int connectionId in m_connLines.Where(c => c.Value == lineId).Select(c => c.Key).ToList())
+            List<int> moved = m_connLines.Where(c => c.Value == lineId).Select(c => c.Key).ToList();
+            foreach (int connectionId in moved)
                 m_connLines[connectionId] = m_curLineId;
+            if (moved.Count > 0)
+                Post(() => OnClearedCall?.Invoke("Call cleared", 0, lineId));
         }
 
         // No far end calls in, so no call ever rings on a line: there is nothing to answer or reject.
