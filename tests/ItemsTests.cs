@@ -1,4 +1,7 @@
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Resources;
 using System.Text;
 using System.Xml;
 using Xunit;
@@ -56,6 +59,25 @@ namespace callaTor.Tests
             XmlElement msg = Node(Write(item.Write));
             Assert.Equal("msg", msg.Name);
             Assert.Equal(((int)IMItem.Status.eSent).ToString(), msg.GetAttribute("status"));
+        }
+
+        [Fact]
+        public void StatusPictures_AreEmbeddedWhereTheirPackUrisLook()
+        {
+            // WPF keeps a Resource item in <assembly>.g.resources under its lower-case path.
+            HashSet<string> keys = new HashSet<string>();
+            using (ResourceReader reader = new ResourceReader(typeof(HistItem).Assembly.GetManifestResourceStream("callaTor.g.resources")))
+                foreach (DictionaryEntry entry in reader)
+                    keys.Add((string)entry.Key);
+
+            List<string> uris = new List<string>();
+            foreach (string status in new[] { "IEst", "ICan", "IMis", "OEst", "OCan", "ONoAns" })
+                uris.Add(new HistItem { status = status }.statusImage);
+            foreach (int status in System.Enum.GetValues(typeof(IMItem.Status)))
+                uris.Add(new IMItem { status = status }.statusImage);
+
+            foreach (string uri in uris)
+                Assert.Contains(uri.Substring("pack://application:,,,/".Length).ToLowerInvariant(), keys);
         }
     }
 }
