@@ -4,6 +4,8 @@ using System.Linq;
 using System.Xml;
 using System.Windows;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace callaTor
 {
@@ -24,13 +26,15 @@ namespace callaTor
 
             /// <summary>
             /// Every attribute must be present, because a missing one throws and LocalSettings.Load
-            /// reports it. An empty Domain falls back to the default domain.
+            /// reports it. An empty Domain falls back to the default domain. Pass is stored encrypted
+            /// for the current Windows user; a value that does not decrypt, such as a password stored
+            /// in plain text, is read as it is.
             /// </summary>
             public void Load(XmlNode n)
             {
                 Domain = n.Attributes["Domain"].InnerText;
                 User = n.Attributes["User"].InnerText;
-                Pass = n.Attributes["Pass"].InnerText;
+                Pass = UnprotectPass(n.Attributes["Pass"].InnerText);
                 RememberMe = Convert.ToBoolean(n.Attributes["RememberMe"].InnerText);
                 if (Domain == "")
                     Domain = m_defaultSipDomain;
@@ -44,8 +48,27 @@ namespace callaTor
                 XmlElement e = (XmlElement)n;
                 e.SetAttribute("Domain", Domain);
                 e.SetAttribute("User", User);
-                e.SetAttribute("Pass", Pass);
+                e.SetAttribute("Pass", ProtectPass(Pass));
                 e.SetAttribute("RememberMe", Convert.ToString(RememberMe));
+            }
+
+            static string ProtectPass(string pass)
+            {
+                byte[] data = ProtectedData.Protect(Encoding.UTF8.GetBytes(pass), null, DataProtectionScope.CurrentUser);
+                return Convert.ToBase64String(data);
+            }
+
+            static string UnprotectPass(string stored)
+            {
+                try
+                {
+                    byte[] data = ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser);
+                    return Encoding.UTF8.GetString(data);
+                }
+                catch (Exception)
+                {
+                    return stored;
+                }
             }
 
             public string BuildUri()

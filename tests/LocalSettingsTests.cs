@@ -14,12 +14,14 @@ namespace callaTor.Tests
             Assert.NotEqual("", data.Domain);
             Assert.Equal(new LocalSettings.SipAccessData().Domain, data.Domain);
             Assert.Equal("1001@" + data.Domain, data.BuildUri());
+            Assert.Equal("secret", data.Pass);
 
             Assert.ThrowsAny<Exception>(() => data.Load(Node("<sipAccessData Domain=\"\" User=\"1001\" Pass=\"secret\"/>")));
 
             data = new LocalSettings.SipAccessData { Domain = "sip.example", User = "1001", Pass = "secret", RememberMe = true };
             var node = Node("<sipAccessData/>");
             data.Save(node);
+            Assert.DoesNotContain("secret", node.GetAttribute("Pass"));
 
             LocalSettings.SipAccessData loaded = new LocalSettings.SipAccessData();
             loaded.Load(node);
