@@ -208,6 +208,10 @@ namespace callaTor
 
             buttonStartCall.Visibility = li.m_bCallEstablished || li.m_bCalling ?       Visibility.Hidden : Visibility.Visible;
             buttonHangUpCall.Visibility = li.m_bCallEstablished || li.m_bCalling ?      Visibility.Visible : Visibility.Hidden;
+            // The address box shows the line's saved address, which is written back in
+            // AbtoPhone_OnLineSwiched. It is set before the clear button, so the button follows the
+            // new text and the call state, not what TextChanged chose.
+            AddressBox.Text = li.m_addr;
             // The clear button is hidden during a call and when the address is empty.
             btnClearPhoneNumb.Visibility = li.m_bCallEstablished || li.m_bCalling || AddressBox.Text.Length == 0 ? Visibility.Hidden : Visibility.Visible;
             buttonHoldRetrieve.Visibility = li.m_bCallEstablished ? Visibility.Visible : Visibility.Hidden;
@@ -224,9 +228,6 @@ namespace callaTor
             StateBox.Text = li.m_StateStr;
             buttonRecStartStop.Content = li.m_bCallRecordStarted ? "RecStop" : "REC";
             receivedDtmfLabel.Text = li.m_usrInputStr;
-            // The address box shows the line's saved address, which is written back in
-            // AbtoPhone_OnLineSwiched.
-            AddressBox.Text = li.m_addr;
         }
 
         // this function is used when call status changes
@@ -587,10 +588,11 @@ namespace callaTor
                 AddressBox.Text += tone;
             }
 
-            // There is no retry limit. Each failed SendToneEx blocks the UI thread for 100 ms
-            // before the next try.
+            // A failed SendToneEx is tried again after 100 ms, at most three times in all, since
+            // each try blocks the UI thread; the last failure is dropped.
             bool bPressed = false;
-            while (!bPressed)
+            int tries = 0;
+            while (!bPressed && tries++ < 3)
             {
                 try
                 {
@@ -771,6 +773,8 @@ namespace callaTor
             li.m_bIsOutgoingCall = false;
             li.m_bIHangupCall = false;
             li.m_bCallRecordStarted = false;
+            li.m_bCallHeld = false;
+            li.m_bCallPlayStarted = false;
             if(li.m_callDurationTimer != null)
                 li.m_callDurationTimer.Stop();
 
@@ -1128,10 +1132,10 @@ namespace callaTor
             {
                 AddressBox.Text = AddressBox.Text.Remove(AddressBox.Text.Length - 1, 1);
             }
-            else
+            else if ((e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9))
             {
-                // Appends the Key enum name, and the digit filter then keeps only its digits. For
-                // example, Key.D5 gives "D5" and leaves "5", while Key.A is removed entirely.
+                // Appends the digit key's enum name, and the digit filter then keeps only its digit.
+                // For example, Key.D5 gives "D5" and leaves "5". Other keys, such as F1, add nothing.
                 AddressBox.Text += (e.Key).ToString();
             }
         }
