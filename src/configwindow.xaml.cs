@@ -29,7 +29,7 @@ namespace callaTor
         {
             int c = m_phoneCfg.PlaybackDeviceCount;
             for (int i = 0; i < c; ++i)
-                comboBoxPlayback.Items.Add(m_phoneCfg[i]);
+                comboBoxPlayback.Items.Add(m_phoneCfg.PlaybackDevice[i]);
 
             c = m_phoneCfg.RecordDeviceCount;
             for (int i = 0; i < c; ++i)
@@ -62,8 +62,8 @@ namespace callaTor
         private void GetDataFromControls()
         {
             m_phoneCfg.StunServer = STUNBox.Text;
-            // Empty text is stored as port 0. Any other text must parse as an integer; otherwise
-            // Parse throws after StunServer is already set and before any device below is set.
+            // Empty text is stored as port 0. Any other text parses as an integer, as buttonOK_Click
+            // checks that before calling this.
             m_phoneCfg.ListenPort = (sipPortBox.Text == "") ? 0 : Int32.Parse(sipPortBox.Text);
 
             // A box with nothing selected keeps that device's previous setting.
@@ -82,6 +82,13 @@ namespace callaTor
 
         private void buttonOK_Click(object sender, RoutedEventArgs e)
         {
+            // A port that is not a number keeps the dialog open and the settings unchanged.
+            int port;
+            if (sipPortBox.Text != "" && !Int32.TryParse(sipPortBox.Text, out port))
+            {
+                MessageBox.Show("The SIP port must be a number.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             GetDataFromControls();
             DialogResult = true;
             Close();

@@ -54,7 +54,7 @@ namespace SIPVoipSDK
 
         // Devices: there are no audio or video devices; the network interfaces are this machine's own addresses.
         private static readonly string[] m_noDevices = new string[0];
-        public string this[int playbackDevice] { get { return m_noDevices[playbackDevice]; } }
+        public string[] PlaybackDevice { get { return m_noDevices; } }
         public string[] RecordDevice { get { return m_noDevices; } }
         public string[] VideoDevice { get { return m_noDevices; } }
         public string[] NetworkInterface
@@ -66,7 +66,7 @@ namespace SIPVoipSDK
                     .Select(a => a.Address.ToString()).ToArray();
             }
         }
-        public int PlaybackDeviceCount { get { return m_noDevices.Length; } }
+        public int PlaybackDeviceCount { get { return PlaybackDevice.Length; } }
         public int RecordDeviceCount { get { return RecordDevice.Length; } }
         public int VideoDeviceCount { get { return VideoDevice.Length; } }
         public int NetworkInterfaceCount { get { return NetworkInterface.Length; } }
