@@ -197,15 +197,17 @@ namespace callaTor
 			try
 			{
 				// New XML document
-				XmlWriter xmlWriter = XmlWriter.Create(App.Current.LSettings.contXmlFile());
-				xmlWriter.WriteStartElement("ContactItems");
+				using (XmlWriter xmlWriter = XmlWriter.Create(App.Current.LSettings.contXmlFile()))
+				{
+					xmlWriter.WriteStartElement("ContactItems");
 
-				// Write all items to XML
-				foreach (ContactItem c in m_contList)
-					c.Write(xmlWriter);
+					// Write all items to XML
+					foreach (ContactItem c in m_contList)
+						c.Write(xmlWriter);
 
-				xmlWriter.WriteEndElement();
-				xmlWriter.Close();
+					xmlWriter.WriteEndElement();
+					xmlWriter.Close();
+				}
 			}
 			catch (Exception e)
 			{

@@ -117,12 +117,14 @@ namespace callaTor {
                 return true;
             try
             {
-                XmlWriter mWriter = XmlWriter.Create(App.Current.LSettings.histXmlFile());
-                mWriter.WriteStartElement("HistItems");
-                foreach (HistItem i in m_histList)
-                    i.Write(mWriter);
-                mWriter.WriteEndElement();
-                mWriter.Close();
+                using (XmlWriter mWriter = XmlWriter.Create(App.Current.LSettings.histXmlFile()))
+                {
+                    mWriter.WriteStartElement("HistItems");
+                    foreach (HistItem i in m_histList)
+                        i.Write(mWriter);
+                    mWriter.WriteEndElement();
+                    mWriter.Close();
+                }
             }
             catch (Exception e)
             {

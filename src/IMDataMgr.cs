@@ -132,12 +132,14 @@ namespace callaTor
                 return true;
             try
             {
-                XmlWriter mWriter = XmlWriter.Create(App.Current.LSettings.msgXmlFile());
-                mWriter.WriteStartElement("imMsgs");
-                foreach (IMItem i in m_imList)
-                    i.Write(mWriter);
-                mWriter.WriteEndElement();
-                mWriter.Close();
+                using (XmlWriter mWriter = XmlWriter.Create(App.Current.LSettings.msgXmlFile()))
+                {
+                    mWriter.WriteStartElement("imMsgs");
+                    foreach (IMItem i in m_imList)
+                        i.Write(mWriter);
+                    mWriter.WriteEndElement();
+                    mWriter.Close();
+                }
             }
             catch (Exception e)
             {
