@@ -79,6 +79,9 @@ namespace callaTor
         public void Dispose()
         {
             Release();
+            // The handle is closed too; it is null only when the constructor failed to make it.
+            if (_processSync != null)
+                _processSync.Close();
             GC.SuppressFinalize(this);
         }
     }
