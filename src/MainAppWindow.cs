@@ -437,7 +437,7 @@ namespace callaTor
                 return;
 
             // just confirmation window
-            IncomingCallWindow wnd = new callaTor.IncomingCallWindow(addr, lnInfo.m_id, this, true, 1);
+            IncomingCallWindow wnd = new IncomingCallWindow(addr, lnInfo.m_id, this, true, 1);
             wnd.ShowDialog();
             if (!wnd.UserAllowsAnswerCall())
                 return;
@@ -504,19 +504,19 @@ namespace callaTor
             }
             else
             {
-                SaveFileDialog openDlg = new SaveFileDialog();
+                SaveFileDialog saveDlg = new SaveFileDialog();
                 // MP3 or WAV follows the MP3 recording setting that is read back after Settings is
                 // saved.
-                openDlg.Filter = m_MP3RecordingEnabled ? "Sound Files (*.mp3)|*.mp3" : "Sound Files (*.wav)|*.wav";
-                openDlg.OverwritePrompt = true;
+                saveDlg.Filter = m_MP3RecordingEnabled ? "Sound Files (*.mp3)|*.mp3" : "Sound Files (*.wav)|*.wav";
+                saveDlg.OverwritePrompt = true;
 
-                bool? result = openDlg.ShowDialog();
+                bool? result = saveDlg.ShowDialog();
                 if (result.GetValueOrDefault() == false || result == null)
                     return;
 
-                m_AbtoPhone.StartRecording(openDlg.FileName);
+                m_AbtoPhone.StartRecording(saveDlg.FileName);
                 buttonRecStartStop.Content = "RecStop";
-                displayNotifyMsg("Recording file: " + openDlg.FileName, li, true);
+                displayNotifyMsg("Recording file: " + saveDlg.FileName, li, true);
             }
             // The flag toggles only after a stop or a confirmed file choice, because a cancelled
             // dialog returns earlier.
@@ -647,7 +647,7 @@ namespace callaTor
             }
             else // Start play
             {
-                OpenFileDialog openDlg = new Microsoft.Win32.OpenFileDialog();
+                OpenFileDialog openDlg = new OpenFileDialog();
                 openDlg.Multiselect = false;
                 openDlg.Filter = "Sound Files (*.wav)|*.wav";
 
@@ -808,7 +808,7 @@ namespace callaTor
                 receivedDtmfLabel.Text = li.m_usrInputStr;
         }
 
-        // SVIPVoipCtrl.dll notification. Return of Phone.ApplyConfig with SIP registration settings
+        // SIPVoipCtrl.dll notification. Return of Phone.ApplyConfig with SIP registration settings
         private void AbtoPhone_OnRegistered(string Msg)
         {
             // The indicator colour changes only on these two phrases, but the tooltip always shows
@@ -1136,7 +1136,7 @@ namespace callaTor
             {
                 // Appends the digit key's enum name, and the digit filter then keeps only its digit.
                 // For example, Key.D5 gives "D5" and leaves "5". Other keys, such as F1, add nothing.
-                AddressBox.Text += (e.Key).ToString();
+                AddressBox.Text += e.Key.ToString();
             }
         }
     }
