@@ -71,8 +71,7 @@ namespace callaTor
 		private void buttonSignIn_Click(object sender, RoutedEventArgs e)
 		{
 			// save the user/pass to local config file
-			var c			= App.Current.LSettings;
-			var SipAccess	= c.SipAccess;
+			var SipAccess	= App.Current.LSettings.SipAccess;
 			SipAccess.User	= textBoxUser.Text;
 			SipAccess.Pass	= passwordBox.Password;
 			SipAccess.RememberMe = checkBoxRememberMe.IsChecked.Value;
