@@ -21,14 +21,14 @@ namespace callaTor
             {
                 m_StandartImageSource = value;
 
-                ImageBrush _Brush = (ImageBrush)Resources["StandartBrush"];
+                ImageBrush brush = (ImageBrush)Resources["StandartBrush"];
                 try
                 {
-                    _Brush.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Images/" + value));
+                    brush.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Images/" + value));
                 }
-                catch (Exception _Exception)
+                catch (Exception ex)
                 {
-                    MessageBox.Show(_Exception.ToString());
+                    MessageBox.Show(ex.ToString());
                 }
             }
         }
@@ -42,9 +42,9 @@ namespace callaTor
             {
                 m_PressedImageSource = value;
 
-                ImageBrush _Brush = (ImageBrush)Resources["PressedBrush"];
+                ImageBrush brush = (ImageBrush)Resources["PressedBrush"];
                 // Without a try, a bad name throws to the caller.
-                _Brush.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Images/" + value));
+                brush.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Images/" + value));
             }
         }
         
